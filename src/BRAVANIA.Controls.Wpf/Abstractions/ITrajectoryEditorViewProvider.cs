@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace BRAVANIA.Controls.Wpf.Abstractions;
+
+public interface ITrajectoryEditorViewProvider
+{
+    FrameworkElement CreateWorkTrajectoryEditor();
+}

@@ -1,0 +1,9 @@
+namespace BRAVANIA.Controls.Wpf.Controls;
+
+public enum ImageFitMode
+{
+    None,
+    FitToWindow,
+    FitWidth,
+    FitHeight
+}

@@ -1,0 +1,7 @@
+namespace BRAVANIA.Controls.Wpf.Controls;
+
+public enum LedShape
+{
+    Circular,
+    Rectangular
+}

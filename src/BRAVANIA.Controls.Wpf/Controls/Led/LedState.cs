@@ -1,0 +1,10 @@
+namespace BRAVANIA.Controls.Wpf.Controls;
+
+public enum LedState
+{
+    Off,
+    On,
+    Blink,
+    SlowBlink,
+    FastBlink
+}

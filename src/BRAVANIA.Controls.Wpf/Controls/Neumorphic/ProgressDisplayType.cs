@@ -1,0 +1,8 @@
+namespace BRAVANIA.Controls.Wpf.Controls;
+
+public enum ProgressDisplayType
+{
+    None,
+    Percent,
+    Value
+}

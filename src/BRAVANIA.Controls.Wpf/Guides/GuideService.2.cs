@@ -1,0 +1,3 @@
+namespace BRAVANIA.Controls.Wpf.Guides;
+
+public delegate string GuideDraftSaveHandler(GuideScript draft, string suggestedFileName);

@@ -1,0 +1,6 @@
+namespace BRAVANIA.Controls.Wpf.Guides;
+
+public interface IGuideSource
+{
+    IReadOnlyList<GuideScript> GetGuides();
+}

@@ -1,0 +1,7 @@
+namespace BRAVANIA.Controls.Wpf.Mvvm;
+
+public enum SaveFailureLogLevel
+{
+    Error,
+    Warning
+}
