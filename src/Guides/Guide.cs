@@ -112,17 +112,3 @@ public static class Guide
     /// </summary>
     public static void SetAllowRecord(DependencyObject element, bool value) => element.SetValue(AllowRecordProperty, value);
 }
-
-/// <summary>
-/// 引导目标作用域。<br/>
-/// 区分目标控件所处的最外层宿主类型。
-/// </summary>
-public enum GuideTargetScope
-{
-    /// <summary>独立窗口。</summary>
-    Window,
-    /// <summary>内嵌页面。</summary>
-    Page,
-    /// <summary>对话框。</summary>
-    Dialog,
-}

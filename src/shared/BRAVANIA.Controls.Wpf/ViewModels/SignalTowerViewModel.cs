@@ -9,6 +9,7 @@ using BRAVANIA.Equipment.States;
 using System;
 using System.Windows;
 using System.Windows.Threading;
+using Localization = BRAVANIA.Controls.Wpf.Localization;
 
 /// <summary>
 /// Exposes the runtime Red/Yellow/Green/Blue indicator <see cref="LedState"/> plus each
