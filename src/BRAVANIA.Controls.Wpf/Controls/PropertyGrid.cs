@@ -85,6 +85,11 @@ namespace BRAVANIA.Controls.Wpf
             base.OnApplyTemplate();
             _itemsHost = GetTemplateChild("PART_ItemsHost") as ItemsControl;
             _descriptionBlock = GetTemplateChild("PART_Description") as TextBlock;
+            _itemsHost?.AddHandler(GotFocusEvent, new RoutedEventHandler((_, e) =>
+            {
+                if ((e.OriginalSource as FrameworkElement)?.DataContext is PropertyItem item)
+                    UpdateDescription(item);
+            }));
             RebuildUI();
         }
 
