@@ -46,8 +46,9 @@ public static class AutoSettingsRegistrationExtensions
             },
             ctx =>
             {
+                var context = ctx.Resolve<IComponentContext>();
                 var title = pageAttr.Localize ? Loc.T(pageAttr.NameKey, typeof(T).Name) : pageAttr.NameKey;
-                var vm = new AutoSettingsViewModel<T>(ctx.Resolve<IMachineConfigService>(), title, pageAttr.Localize, ctx.ResolveOptional<BRAVANIA.Core.Abstractions.IToastService>(), beforeSave, customPersist is null ? null : options => customPersist(ctx, options));
+                var vm = new AutoSettingsViewModel<T>(ctx.Resolve<IMachineConfigService>(), title, pageAttr.Localize, ctx.ResolveOptional<BRAVANIA.Core.Abstractions.IToastService>(), beforeSave, customPersist is null ? null : options => customPersist(context, options));
                 vm.Load();
                 return new AutoSettingsView(vm);
             });

@@ -114,6 +114,7 @@ public sealed partial class EquipmentCockpitViewModel : ObservableObject, IDispo
         _hasAlarmSource = _alarmService != null;
 
         RebuildFromCurrent();
+        UpdateSafetyLoop();
 
         _runtimeSubscription = eventBus?.Subscribe<EquipmentRuntimeChangedEvent>(_ => OnRuntimeChanged(this, EventArgs.Empty));
 
