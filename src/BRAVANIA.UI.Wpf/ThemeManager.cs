@@ -93,6 +93,7 @@ public static class ThemeManager
         EnsureDictionary(app.Resources.MergedDictionaries, ThemeUri);
         EnsureStylePack(app.Resources.MergedDictionaries, GetStylePackUri(_stylePack));
         EnsureDictionary(app.Resources.MergedDictionaries, FiltersUri);
+        ApplyColorMode(_colorMode);
     }
 
     public static void Toggle()

@@ -19,6 +19,7 @@ public partial class BRAVANIAGuideHost : UserControl
     private FrameworkElement? _targetRoot;
     private FrameworkElement? _currentTarget;
     private GuideSessionSnapshot? _snapshot;
+    private (IGuideService Service, FrameworkElement TargetRoot, IGuideRecorderService? RecorderService)? _unloadedBinding;
 
     public BRAVANIAGuideHost()
     {
@@ -66,11 +67,18 @@ public partial class BRAVANIAGuideHost : UserControl
 
     private void OnLoaded(object sender, RoutedEventArgs e)
     {
+        if (_service == null && _unloadedBinding is { } binding)
+        {
+            Bind(binding.Service, binding.TargetRoot, binding.RecorderService);
+        }
+
+        _unloadedBinding = null;
         RefreshVisualState(bringIntoView: true);
     }
 
     private void OnUnloaded(object sender, RoutedEventArgs e)
     {
+        _unloadedBinding = _service != null && _targetRoot != null ? (_service, _targetRoot, _recorderService) : null;
         Unbind();
     }
 

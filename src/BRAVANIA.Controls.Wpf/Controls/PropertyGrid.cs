@@ -129,7 +129,7 @@ namespace BRAVANIA.Controls.Wpf
                 {
                     Name = pd.Name,
                     DisplayName = pd.DisplayName ?? pd.Name,
-                    Category = pd.Category ?? Loc.T("Controls.CategoryOther", "其他"),
+                    Category = pd.Category == CategoryAttribute.Default.Category ? Loc.T("Controls.CategoryOther", "其他") : pd.Category,
                     Description = pd.Description,
                     IsReadOnly = pd.IsReadOnly,
                     PropertyType = pd.PropertyType,
@@ -144,7 +144,10 @@ namespace BRAVANIA.Controls.Wpf
                     {
                         try
                         {
-                            object? newVal = Convert.ChangeType(pi.Value, pi.PropertyType);
+                            var targetType = Nullable.GetUnderlyingType(pi.PropertyType) ?? pi.PropertyType;
+                            object? newVal = pi.Value is "" && targetType != pi.PropertyType ? null
+                                : pi.Value is string text && targetType.IsEnum ? Enum.Parse(targetType, text)
+                                : Convert.ChangeType(pi.Value, targetType);
                             pi.PropertyInfo.SetValue(obj, newVal);
                         }
                         catch
@@ -178,7 +181,7 @@ namespace BRAVANIA.Controls.Wpf
         {
             if (_descriptionBlock is not null)
             {
-                _descriptionBlock.Text = item.Description ??
+                _descriptionBlock.Text = !string.IsNullOrEmpty(item.Description) ? item.Description :
                     string.Format(Loc.T("Controls.DescriptionFallbackFormat", "{0} ({1})"), item.DisplayName, item.PropertyType.Name);
             }
         }

@@ -13,7 +13,7 @@ namespace BRAVANIA.Controls.Wpf.Mvvm
     public abstract class ObservableObject : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     {
         private int _notificationSuspendCount;
-        private HashSet<string>? _pendingProperties;
+        private HashSet<string?>? _pendingProperties;
 
         protected override void OnPropertyChanged(PropertyChangedEventArgs e)
         {
@@ -21,11 +21,8 @@ namespace BRAVANIA.Controls.Wpf.Mvvm
             {
                 // Batch update in flight: defer the notification. Multiple updates of the same
                 // property collapse to one notification at flush time.
-                if (e.PropertyName is not null)
-                {
-                    _pendingProperties ??= new HashSet<string>();
-                    _pendingProperties.Add(e.PropertyName);
-                }
+                _pendingProperties ??= new HashSet<string?>();
+                _pendingProperties.Add(e.PropertyName);
                 return;
             }
 

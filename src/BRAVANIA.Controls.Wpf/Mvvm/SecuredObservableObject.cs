@@ -41,7 +41,7 @@ public abstract class SecuredObservableObject : ObservableObject
     /// </summary>
     protected ISecurityService? _securityService
     {
-        get { if (System.Threading.Interlocked.CompareExchange(ref _securityServiceResolved, 1, 0) == 0) _resolvedSecurityService = _injectedSecurityService ?? AmbientSecurityServiceResolver?.Invoke(); return _resolvedSecurityService; }
+        get { if (System.Threading.Volatile.Read(ref _securityServiceResolved) == 0) { _resolvedSecurityService = _injectedSecurityService ?? AmbientSecurityServiceResolver?.Invoke(); System.Threading.Volatile.Write(ref _securityServiceResolved, 1); } return _resolvedSecurityService; }
     }
 
     /// <summary>
@@ -50,7 +50,7 @@ public abstract class SecuredObservableObject : ObservableObject
     /// </summary>
     protected ISecurityAuditService? _audit
     {
-        get { if (System.Threading.Interlocked.CompareExchange(ref _auditResolved, 1, 0) == 0) _resolvedAudit = _injectedAudit ?? AmbientAuditServiceResolver?.Invoke(); return _resolvedAudit; }
+        get { if (System.Threading.Volatile.Read(ref _auditResolved) == 0) { _resolvedAudit = _injectedAudit ?? AmbientAuditServiceResolver?.Invoke(); System.Threading.Volatile.Write(ref _auditResolved, 1); } return _resolvedAudit; }
     }
 
     /// <summary>
@@ -59,10 +59,10 @@ public abstract class SecuredObservableObject : ObservableObject
     /// </summary>
     protected IMessageDialogService? _dialogService
     {
-        get { if (System.Threading.Interlocked.CompareExchange(ref _dialogServiceResolved, 1, 0) == 0) _resolvedDialogService = _injectedDialogService ?? AmbientDialogServiceResolver?.Invoke(); return _resolvedDialogService; }
+        get { if (System.Threading.Volatile.Read(ref _dialogServiceResolved) == 0) { _resolvedDialogService = _injectedDialogService ?? AmbientDialogServiceResolver?.Invoke(); System.Threading.Volatile.Write(ref _dialogServiceResolved, 1); } return _resolvedDialogService; }
     }
 
-    // 解析标志用 Interlocked.CompareExchange 写入：构造线程与属性访问线程可能不同。
+    // 解析标志在解析值写入之后才用 Volatile.Write 置位：构造线程与属性访问线程可能不同。
     private int _securityServiceResolved;
     private int _auditResolved;
     private int _dialogServiceResolved;

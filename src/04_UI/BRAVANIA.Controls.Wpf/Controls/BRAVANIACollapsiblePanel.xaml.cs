@@ -170,11 +170,15 @@ public partial class BRAVANIACollapsiblePanel : UserControl
         {
             if (isVertical)
             {
+                PART_ContentBorder.BeginAnimation(FrameworkElement.WidthProperty, null);
+                PART_ContentBorder.Width = double.NaN;
                 PART_ContentBorder.BeginAnimation(FrameworkElement.HeightProperty, null);
                 PART_ContentBorder.Height = targetSize;
             }
             else
             {
+                PART_ContentBorder.BeginAnimation(FrameworkElement.HeightProperty, null);
+                PART_ContentBorder.Height = double.NaN;
                 PART_ContentBorder.BeginAnimation(FrameworkElement.WidthProperty, null);
                 PART_ContentBorder.Width = targetSize;
             }

@@ -154,7 +154,8 @@ public partial class BRAVANIALed : UserControl
     private static void OnBlinkIntervalChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         var led = (BRAVANIALed)d;
-        led._blinkTimer.Interval = TimeSpan.FromMilliseconds(led.BlinkInterval);
+        if (led.State == LedState.Blink)
+            led._blinkTimer.Interval = TimeSpan.FromMilliseconds(led.BlinkInterval);
     }
 
     private void ApplyState()
@@ -210,7 +211,8 @@ public partial class BRAVANIALed : UserControl
         var onColor = ExtractColor(OnColor);
         var offColor = ExtractColor(OffColor);
 
-        var coreBrush = BuildCoreBrush(lit ? onColor : DesaturateTowardGray(onColor, 0.75), lit);
+        var offIsDefault = DependencyPropertyHelper.GetValueSource(this, OffColorProperty).BaseValueSource == BaseValueSource.Default;
+        var coreBrush = BuildCoreBrush(lit ? onColor : offIsDefault ? DesaturateTowardGray(onColor, 0.75) : offColor, lit);
 
         PART_CircleCore.Fill = coreBrush;
         PART_RectCore.Fill = coreBrush;

@@ -37,6 +37,13 @@ public partial class BRAVANIALogViewer : UserControl
     public BRAVANIALogViewer()
     {
         InitializeComponent();
+        Loaded += (_, _) =>
+        {
+            UnsubscribeCollection();
+            SubscribeCollection(ItemsSource);
+            UpdateEmptyHint();
+        };
+        Unloaded += (_, _) => UnsubscribeCollection();
     }
 
     public IEnumerable? ItemsSource
@@ -104,6 +111,8 @@ public partial class BRAVANIALogViewer : UserControl
 
         Dispatcher.BeginInvoke(new Action(() =>
         {
+            if (PART_LogList.Items.Count == 0)
+                return;
             var last = PART_LogList.Items[PART_LogList.Items.Count - 1];
             PART_LogList.ScrollIntoView(last);
         }));
