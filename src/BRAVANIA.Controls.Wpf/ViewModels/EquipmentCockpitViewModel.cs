@@ -18,7 +18,7 @@ using BRAVANIA.Flow.Abstractions;
 using BRAVANIA.Recipe.Abstractions;
 using BRAVANIA.Recipe.Events;
 using BRAVANIA.Variable.Abstractions;
-using LocKeys = BRAVANIA.Controls.Wpf.Localization.Loc;
+using BRAVANIA.Controls.Wpf.Localization;
 
 namespace BRAVANIA.Controls.Wpf.ViewModels;
 
@@ -298,7 +298,7 @@ public sealed partial class EquipmentCockpitViewModel : ObservableObject, IDispo
     /// <summary>当前运行中的配方名称。</summary>
     public string CurrentRecipeName
         => string.IsNullOrEmpty(_currentRecipeName)
-            ? LocKeys.T("Controls.EquipmentCockpit.RecipeNone", "(未选择配方)")
+            ? Loc.T("Controls.EquipmentCockpit.RecipeNone", "(未选择配方)")
             : _currentRecipeName!;
 
     /// <summary>下拉绑定的目标配方名称（与 CurrentRecipeName 解耦以驱动 CanSwitchRecipe）。</summary>
@@ -355,7 +355,7 @@ public sealed partial class EquipmentCockpitViewModel : ObservableObject, IDispo
 
         if (current == null)
         {
-            EquipmentName = LocKeys.T("Controls.EquipmentCockpit.EquipmentNameUnloaded", "(未加载)");
+            EquipmentName = Loc.T("Controls.EquipmentCockpit.EquipmentNameUnloaded", "(未加载)");
             EquipmentState = EquipmentState.Idle;
             return;
         }
@@ -450,7 +450,7 @@ public sealed partial class EquipmentCockpitViewModel : ObservableObject, IDispo
 
         RunTimeText = FormatDuration(runSec);
         OeeValueText = _oeeService.OeeValue.ToString("F1");
-        OeeSplitText = string.Format(LocKeys.T("Controls.EquipmentCockpit.OeeSplitFormat", "稼动 {0:F1} · 性能 {1:F1} · 质量 {2:F1}"),
+        OeeSplitText = string.Format(Loc.T("Controls.EquipmentCockpit.OeeSplitFormat", "稼动 {0:F1} · 性能 {1:F1} · 质量 {2:F1}"),
             _oeeService.Availability, _oeeService.Performance, _oeeService.Quality);
         ProductionTotalText = total.ToString("N0");
         ProductionGoodText = good.ToString("N0");
@@ -481,8 +481,8 @@ public sealed partial class EquipmentCockpitViewModel : ObservableObject, IDispo
         var ok = _equipmentState != EquipmentState.EmergencyStop;
         SafetyLoopOk = ok;
         SafetyLoopText = ok
-            ? LocKeys.T("Controls.EquipmentCockpit.SafetyLoopNormal", "正常")
-            : LocKeys.T("Controls.EquipmentCockpit.SafetyLoopFault", "异常");
+            ? Loc.T("Controls.EquipmentCockpit.SafetyLoopNormal", "正常")
+            : Loc.T("Controls.EquipmentCockpit.SafetyLoopFault", "异常");
     }
 
     private void InitializeRecipes()
@@ -548,17 +548,17 @@ public sealed partial class EquipmentCockpitViewModel : ObservableObject, IDispo
             if (ok)
             {
                 _logger?.Info($"[EquipmentCockpit] 已切换配方：{target}");
-                _toastService?.Show(string.Format(LocKeys.T("Controls.EquipmentCockpit.RecipeSwitchedFormat", "已切换配方：{0}"), target), ToastLevel.Information, 3000);
+                _toastService?.Show(string.Format(Loc.T("Controls.EquipmentCockpit.RecipeSwitchedFormat", "已切换配方：{0}"), target), ToastLevel.Information, 3000);
             }
             else
             {
-                _toastService?.Show(string.Format(LocKeys.T("Controls.EquipmentCockpit.RecipeSwitchFailedFormat", "切换配方失败：{0}"), target), ToastLevel.Warning, 3000);
+                _toastService?.Show(string.Format(Loc.T("Controls.EquipmentCockpit.RecipeSwitchFailedFormat", "切换配方失败：{0}"), target), ToastLevel.Warning, 3000);
             }
         }
         catch (System.Exception ex)
         {
             _logger?.Error($"[EquipmentCockpit] 切换配方失败：{ex.Message}", ex);
-            _toastService?.Show(string.Format(LocKeys.T("Controls.EquipmentCockpit.RecipeSwitchFailedFormat", "切换配方失败：{0}"), target), ToastLevel.Error, 3000);
+            _toastService?.Show(string.Format(Loc.T("Controls.EquipmentCockpit.RecipeSwitchFailedFormat", "切换配方失败：{0}"), target), ToastLevel.Error, 3000);
         }
     }
 
@@ -591,8 +591,8 @@ public sealed partial class EquipmentCockpitViewModel : ObservableObject, IDispo
             ActiveAlarmCount = active.Count;
             HasActiveAlarms = active.Count > 0;
             ActiveAlarmText = active.Count > 0
-                ? string.Format(LocKeys.T("Controls.EquipmentCockpit.ActiveAlarmCountFormat", "{0} 条告警"), active.Count)
-                : LocKeys.T("Controls.EquipmentCockpit.NoActiveAlarm", "无活动报警");
+                ? string.Format(Loc.T("Controls.EquipmentCockpit.ActiveAlarmCountFormat", "{0} 条告警"), active.Count)
+                : Loc.T("Controls.EquipmentCockpit.NoActiveAlarm", "无活动报警");
 
             // Top5：按级别降序、触发时间倒序
             var top = active
@@ -667,8 +667,8 @@ public sealed partial class EquipmentCockpitViewModel : ObservableObject, IDispo
         }
 
         if (!_messageDialogService.ShowConfirm(
-            LocKeys.T("Controls.EquipmentCockpit.EmergencyStopConfirmMessage", "确认执行急停？整机将立即进入 Aborted 状态。"),
-            LocKeys.T("Controls.EquipmentCockpit.EmergencyStopConfirmTitle", "急停确认")))
+            Loc.T("Controls.EquipmentCockpit.EmergencyStopConfirmMessage", "确认执行急停？整机将立即进入 Aborted 状态。"),
+            Loc.T("Controls.EquipmentCockpit.EmergencyStopConfirmTitle", "急停确认")))
         {
             return;
         }
@@ -684,7 +684,7 @@ public sealed partial class EquipmentCockpitViewModel : ObservableObject, IDispo
             _equipmentService.ReportEmergencyStop(null);
             _logger?.Warn("[EquipmentCockpit] 用户触发整机急停");
             _toastService?.Show(
-                LocKeys.T("Controls.EquipmentCockpit.EmergencyStopExecuted", "已执行急停"),
+                Loc.T("Controls.EquipmentCockpit.EmergencyStopExecuted", "已执行急停"),
                 ToastLevel.Warning,
                 3000);
         }
@@ -692,7 +692,7 @@ public sealed partial class EquipmentCockpitViewModel : ObservableObject, IDispo
         {
             _logger?.Error($"[EquipmentCockpit] 急停执行失败：{ex.Message}", ex);
             _toastService?.Show(
-                string.Format(LocKeys.T("Controls.EquipmentCockpit.EmergencyStopFailedFormat", "急停失败：{0}"), ex.Message),
+                string.Format(Loc.T("Controls.EquipmentCockpit.EmergencyStopFailedFormat", "急停失败：{0}"), ex.Message),
                 ToastLevel.Error,
                 3000);
         }
@@ -719,7 +719,7 @@ public sealed partial class EquipmentCockpitViewModel : ObservableObject, IDispo
             }
             _logger?.Info("[EquipmentCockpit] 用户触发整机 Reset");
             _toastService?.Show(
-                LocKeys.T("Controls.EquipmentCockpit.ResetTriggered", "已触发 Reset"),
+                Loc.T("Controls.EquipmentCockpit.ResetTriggered", "已触发 Reset"),
                 ToastLevel.Information,
                 3000);
         }
@@ -727,7 +727,7 @@ public sealed partial class EquipmentCockpitViewModel : ObservableObject, IDispo
         {
             _logger?.Error($"[EquipmentCockpit] Reset 执行失败：{ex.Message}", ex);
             _toastService?.Show(
-                string.Format(LocKeys.T("Controls.EquipmentCockpit.ResetFailedFormat", "Reset 失败：{0}"), ex.Message),
+                string.Format(Loc.T("Controls.EquipmentCockpit.ResetFailedFormat", "Reset 失败：{0}"), ex.Message),
                 ToastLevel.Error,
                 3000);
         }
