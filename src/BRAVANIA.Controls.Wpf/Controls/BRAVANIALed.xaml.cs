@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using Color = System.Windows.Media.Color;
-using SystemBrush = System.Windows.Media.Brush;
-using SystemColors = System.Windows.Media.Colors;
 
 namespace BRAVANIA.Controls.Wpf.Controls;
 
@@ -32,11 +30,11 @@ public partial class BRAVANIALed : UserControl
             new FrameworkPropertyMetadata(LedShape.Circular, FrameworkPropertyMetadataOptions.AffectsRender, OnShapeChanged));
 
     public static readonly DependencyProperty OnColorProperty =
-        DependencyProperty.Register(nameof(OnColor), typeof(SystemBrush), typeof(BRAVANIALed),
+        DependencyProperty.Register(nameof(OnColor), typeof(Brush), typeof(BRAVANIALed),
             new FrameworkPropertyMetadata(GetThemeBrush("Brush.State.Success", Brushes.LimeGreen), FrameworkPropertyMetadataOptions.AffectsRender, OnVisualChanged));
 
     public static readonly DependencyProperty OffColorProperty =
-        DependencyProperty.Register(nameof(OffColor), typeof(SystemBrush), typeof(BRAVANIALed),
+        DependencyProperty.Register(nameof(OffColor), typeof(Brush), typeof(BRAVANIALed),
             new FrameworkPropertyMetadata(GetThemeBrush("Brush.Text.Disabled", Brushes.Gray), FrameworkPropertyMetadataOptions.AffectsRender, OnVisualChanged));
 
     public static readonly DependencyProperty LabelProperty =
@@ -300,12 +298,12 @@ public partial class BRAVANIALed : UserControl
         }
     }
 
-    private static SystemBrush GetThemeBrush(string resourceKey, SystemBrush fallback)
+    private static Brush GetThemeBrush(string resourceKey, Brush fallback)
     {
-        return Application.Current?.TryFindResource(resourceKey) as SystemBrush ?? fallback;
+        return Application.Current?.TryFindResource(resourceKey) as Brush ?? fallback;
     }
 
-    private static Color ExtractColor(SystemBrush brush)
+    private static Color ExtractColor(Brush brush)
     {
         if (brush is SolidColorBrush sc)
         {
@@ -315,7 +313,7 @@ public partial class BRAVANIALed : UserControl
         {
             return gb.GradientStops[gb.GradientStops.Count / 2].Color;
         }
-        return SystemColors.Gray;
+        return Colors.Gray;
     }
 
     private static Color Lighten(Color c, double amount)
