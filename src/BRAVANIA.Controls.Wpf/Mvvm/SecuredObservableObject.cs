@@ -113,13 +113,13 @@ public abstract class SecuredObservableObject : ObservableObject
             var dialogType = securityAssembly.GetType("Plugin.Platform.Security.Wpf.Views.JustificationDialog", throwOnError: false);
             if (dialogType == null) return false;
 
-            var consumer = Activator.CreateInstance(dialogType, permissionCode, commandName);
-            if (consumer == null) return false;
+            var dialog = Activator.CreateInstance(dialogType, permissionCode, commandName);
+            if (dialog == null) return false;
 
-            var result = dialogType.GetMethod("ShowDialog", Type.EmptyTypes)?.Invoke(consumer, null);
+            var result = dialogType.GetMethod("ShowDialog", Type.EmptyTypes)?.Invoke(dialog, null);
             if (result is bool ok && ok)
             {
-                justification = dialogType.GetProperty("Justification")?.GetValue(consumer) as string;
+                justification = dialogType.GetProperty("Justification")?.GetValue(dialog) as string;
                 return true;
             }
         }
