@@ -249,7 +249,7 @@ public sealed class SettingsForm : UserControl
     private FrameworkElement CreateEnumEditor(object target, SettingsFieldDescriptor field)
     {
         var enumType = field.PropertyType;
-        var underlyingValue = field.Descriptor.GetValue(target);
+        var currentValue = field.Descriptor.GetValue(target);
 
         var combo = new ComboBox
         {
@@ -260,7 +260,7 @@ public sealed class SettingsForm : UserControl
         };
 
         var enumValues = Enum.GetValues(enumType);
-        object? selectedEnumValue = null;
+        object? selectedItem = null;
 
         foreach (var raw in enumValues)
         {
@@ -270,13 +270,13 @@ public sealed class SettingsForm : UserControl
             var item = new EnumComboItem(raw, display);
             combo.Items.Add(item);
 
-            if (Equals(raw, underlyingValue))
+            if (Equals(raw, currentValue))
             {
-                selectedEnumValue = item;
+                selectedItem = item;
             }
         }
 
-        combo.SelectedItem = selectedEnumValue;
+        combo.SelectedItem = selectedItem;
         combo.SelectionChanged += (_, _) =>
         {
             if (combo.SelectedItem is EnumComboItem selectedEnum)
