@@ -103,7 +103,7 @@ public sealed class AutoSettingsViewModel<T> : ObservableObject where T : class,
         {
             if (SettingsFormValidator.TryValidate(this.Working, out var validationError))
             {
-                return null!;
+                return null;
             }
 
             return validationError;

@@ -131,8 +131,7 @@ public sealed class ComponentResourceViewModel : ObservableObject
             return string.Empty;
         }
 
-        string numeric = value.Value.ToString("+0.0;-0.0;0.0", CultureInfo.InvariantCulture);
-        return numeric;
+        return value.Value.ToString("+0.0;-0.0;0.0", CultureInfo.InvariantCulture);
     }
 
     private string FormatAnalog(object raw)
