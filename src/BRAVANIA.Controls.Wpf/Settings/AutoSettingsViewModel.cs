@@ -110,9 +110,9 @@ public sealed class AutoSettingsViewModel<T> : ObservableObject where T : class,
         }, text => this.StatusMessage = text, this._toastService);
 
     /// <summary>
-    /// 处理 Deep 克隆。
+    /// 经 JSON 序列化深拷贝配置对象，得到与配置服务所持实例无关的工作副本。
     /// </summary>
-    /// <returns>由 Deep 克隆 返回的结果。</returns>
+    /// <returns>配置对象的深拷贝；反序列化得到 null 时返回新实例。</returns>
     private static T DeepClone(T source)
     {
         var json = JsonSerializer.Serialize(source);
